@@ -66,30 +66,38 @@ namespace JarvisGoldSaaS
             return "";
         }
 
-        public void SaveConfig(string json)
+        public string SaveConfig(string json)
         {
             try
             {
                 string p = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "gold_saas_config.json");
                 File.WriteAllText(p, json, Encoding.UTF8);
+                return "OK";
             }
-            catch { }
+            catch (Exception ex)
+            {
+                return "ERR_" + ex.Message;
+            }
         }
 
-        public void SaveGeminiApiKey(string key)
+        public string SaveGeminiApiKey(string key)
         {
             try
             {
                 // An empty key returns early, so a blank entry never overwrites a saved key.
-                if (string.IsNullOrEmpty(key)) return;
+                if (string.IsNullOrEmpty(key)) return "OK";
                 byte[] encryptedBytes = Encoding.UTF8.GetBytes(key.Trim());
                 // CurrentUser scope means only the same Windows user can decrypt the file; copying
                 // it elsewhere makes the load return "".
                 byte[] protectedBytes = ProtectedData.Protect(encryptedBytes, null, DataProtectionScope.CurrentUser);
                 string p = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "gemini_api_key.dat");
                 File.WriteAllBytes(p, protectedBytes);
+                return "OK";
             }
-            catch { }
+            catch (Exception ex)
+            {
+                return "ERR_" + ex.Message;
+            }
         }
 
         public string LoadGeminiApiKey()

@@ -86,10 +86,10 @@ namespace JarvisGoldSaaS
             {
                 // An empty key returns early, so a blank entry never overwrites a saved key.
                 if (string.IsNullOrEmpty(key)) return "OK";
-                byte[] encryptedBytes = Encoding.UTF8.GetBytes(key.Trim());
+                byte[] keyBytes = Encoding.UTF8.GetBytes(key.Trim());
                 // CurrentUser scope means only the same Windows user can decrypt the file; copying
                 // it elsewhere makes the load return "".
-                byte[] protectedBytes = ProtectedData.Protect(encryptedBytes, null, DataProtectionScope.CurrentUser);
+                byte[] protectedBytes = ProtectedData.Protect(keyBytes, null, DataProtectionScope.CurrentUser);
                 string p = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "gemini_api_key.dat");
                 File.WriteAllBytes(p, protectedBytes);
                 return "OK";

@@ -59,9 +59,9 @@ namespace JarvisGoldSaaS
                         double amp = 1.0;
                         // The fade is at most 600 samples, about 14 ms, and never more than a
                         // sixth of the tone, so short tones still have a flat middle.
-                        int fadeMs = Math.Min(600, n / 6);
-                        if (j < fadeMs) amp = (double)j / fadeMs;
-                        else if (j > n - fadeMs) amp = (double)(n - j) / fadeMs;
+                        int fadeSamples = Math.Min(600, n / 6);
+                        if (j < fadeSamples) amp = (double)j / fadeSamples;
+                        else if (j > n - fadeSamples) amp = (double)(n - j) / fadeSamples;
 
                         // The fundamental and the second harmonic are weighted 0.75 + 0.25, so the
                         // peak stays within ±1, and at most 26000 after scaling stays below the

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Diagnostics;
-using System.Security.Cryptography;
 using System.Windows.Forms;
 
 namespace JarvisGoldSaaS

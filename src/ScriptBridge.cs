@@ -211,11 +211,9 @@ namespace JarvisGoldSaaS
                 }
 
                 // 2. 실행 중인 terminal64 프로세스 경로 스캔
-                Process[] procs;
                 try
                 {
-                    procs = Process.GetProcessesByName("terminal64");
-                    foreach (Process p in procs)
+                    foreach (Process p in Process.GetProcessesByName("terminal64"))
                     {
                         try
                         {
